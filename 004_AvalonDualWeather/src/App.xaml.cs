@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Device.Location;
 using System.Windows;
 using Avalon.Common;
 using Avalon.Common.Analytics;
@@ -15,7 +14,6 @@ using Microsoft.Practices.Prism.Events;
 using Coding4Fun.Phone.Controls;
 using ExtensionMethods = Avalon.Common.Utilities.ExtensionMethods;
 using Avalon.DualWeather.Model;
-using Avalon.DualWeather.Model.Domain;
 using Ninject;
 
 namespace Avalon.DualWeather

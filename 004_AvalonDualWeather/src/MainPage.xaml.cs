@@ -9,7 +9,6 @@ using Avalon.DualWeather.Infrastructure;
 using Avalon.DualWeather.Infrastructure.Events;
 using Avalon.DualWeather.ViewModels;
 using Coding4Fun.Phone.Controls;
-using Coding4Fun.Phone.Controls.Data;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
@@ -199,7 +198,7 @@ namespace Avalon.DualWeather
             _aboutPrompt = new AboutPrompt
             {
                 Title = "Settings",
-                VersionNumber = PhoneHelper.GetAppAttribute("Version"),
+                VersionNumber = Helpers.GetAppAttribute("Version"),
                 Body = new SettingsControl()
             };
             _aboutPrompt.Show();

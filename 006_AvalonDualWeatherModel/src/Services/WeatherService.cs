@@ -160,7 +160,7 @@ namespace Avalon.DualWeather.Model.Services
             // published instead.
             if ( Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType != Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType.None )
             {
-                _restClient.BaseUrl = "http://free.worldweatheronline.com/feed/weather.ashx";
+                _restClient.BaseUrl = new Uri("http://free.worldweatheronline.com/feed/weather.ashx");
 
                 var request = new RestRequest(Method.GET);
                 request.AddParameter("format", "xml");
@@ -171,9 +171,7 @@ namespace Avalon.DualWeather.Model.Services
                 request.AddParameter("num_of_days", "4");
                 request.AddParameter("extra", "localObsTime");
 
-                // The location is also kept in _asyncHandles. The response handler reads it from
-                // there, not from UserState.
-                request.UserState = location;
+                // The location is kept in _asyncHandles, where the response handler reads it.
                 var asyncHandle = _restClient.ExecuteAsync(request, HandleForecastResponse);
                 _asyncHandles.Add(asyncHandle, location);
             }
@@ -186,7 +184,7 @@ namespace Avalon.DualWeather.Model.Services
             }
         }
 
-        private void HandleForecastResponse(RestResponse asyncResult, RestRequestAsyncHandle restRequestAsyncHandle)
+        private void HandleForecastResponse(IRestResponse asyncResult, RestRequestAsyncHandle restRequestAsyncHandle)
         {
             switch (asyncResult.ResponseStatus)
             {

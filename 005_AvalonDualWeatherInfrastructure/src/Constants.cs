@@ -22,5 +22,9 @@ namespace Avalon.DualWeather.Infrastructure
         /// </summary>
         public static string UseAnalyticsKey = "UseAnayticsService";
         public static string BackgroundTaskName = "DWBackgroundTask";
+        /// <summary>
+        /// The weather feed's address; the environment variable WEATHER_SERVICE_URL replaces it.
+        /// </summary>
+        public static string WeatherServiceUrl = System.Environment.GetEnvironmentVariable("WEATHER_SERVICE_URL") ?? "http://free.worldweatheronline.com/feed/weather.ashx";
     }    
 }

@@ -98,8 +98,9 @@ namespace Avalon.Common.Analytics
         }
 
         /// <summary>
-        /// Logged as a "Crash" event. "Description" is added only for a non-empty message. At most
-        /// two inner exception levels are kept, and deeper ones are dropped.
+        /// Logged as a "Crash" event. "Description" is added only for a non-empty message, and
+        /// "Message" only when there is an exception. At most two inner exception levels are kept,
+        /// and deeper ones are dropped.
         /// </summary>
         public void TrackException(Exception exception, string message)
         {
@@ -110,9 +111,12 @@ namespace Avalon.Common.Analytics
                 dictionary.Add("Description", message);
             }
 
-            dictionary.Add("Message", exception.Message);
+            if (exception != null)
+            {
+                dictionary.Add("Message", exception.Message);
+            }
 
-            if (exception.InnerException != null)
+            if (exception?.InnerException != null)
             {
                 dictionary.Add("InterException Message", exception.InnerException.Message);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Avalon.Common.Utilities;
+using Avalon.DualWeather.Infrastructure;
 using Avalon.DualWeather.Infrastructure.DTOs;
 using Avalon.DualWeather.Infrastructure.Events;
 using Microsoft.Practices.Prism.Events;
@@ -152,15 +153,15 @@ namespace Avalon.DualWeather.Model.Services
                 return;
             }
 
-            // Dictionary.Add throws if a request for the same location is still pending or its
-            // entry was never removed. Entries are never removed after a response.
-            _successCallback.Add(location, successCallback);
+            // The latest callback for a location replaces any earlier one, so the same term can be
+            // asked again after an unknown place or a missing network.
+            _successCallback[location] = successCallback;
 
             // With no network the callback stays registered and a NetworkNotFoundEvent is
             // published instead.
             if ( Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType != Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType.None )
             {
-                _restClient.BaseUrl = new Uri("http://free.worldweatheronline.com/feed/weather.ashx");
+                _restClient.BaseUrl = new Uri(Constants.WeatherServiceUrl);
 
                 var request = new RestRequest(Method.GET);
                 request.AddParameter("format", "xml");

@@ -41,10 +41,11 @@ namespace Avalon.DualWeather.ViewModels
                 DisplayName = "Chicago, USA";
             }
 
-            _weatherService.GetWeather(searchTerm, OnWeatherReady);
-            // The loading token is keyed by search term and removed in OnWeatherReady. If the
-            // fetch never calls back, the token is never removed.
+            // The loading token is keyed by search term and removed in OnWeatherReady. It is added
+            // first, as a fetch with no network removes it at once. If the fetch never calls back,
+            // the token is never removed.
             GlobalLoading.Instance.AddLoadingToken(searchTerm);
+            _weatherService.GetWeather(searchTerm, OnWeatherReady);
         }
 
         #region Properties

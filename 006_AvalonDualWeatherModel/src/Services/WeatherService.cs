@@ -172,8 +172,9 @@ namespace Avalon.DualWeather.Model.Services
                 request.AddParameter("num_of_days", "4");
                 request.AddParameter("extra", "localObsTime");
 
-                // The location is kept in _asyncHandles, where the response handler reads it.
-                var asyncHandle = _restClient.ExecuteAsync(request, HandleForecastResponse);
+                // The location is kept in _asyncHandles, where the response handler reads it. Responses
+                // are handled on the UI thread, one at a time, as the cache and these tables are shared.
+                var asyncHandle = _restClient.ExecuteAsync(request, (response, handle) => DispatcherHelper.InvokeOnUiThread(() => HandleForecastResponse(response, handle)));
                 _asyncHandles.Add(asyncHandle, location);
             }
             else

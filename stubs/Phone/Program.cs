@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+
+namespace Phone
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            var phone = new Phone(Console.Out);
+            phone.Start(args.Length > 0 ? args[0] : null);
+            string line;
+            while (!phone.Ended && (line = Console.ReadLine()) != null)
+            {
+                phone.Input(line);
+            }
+            if (!phone.Ended) phone.Input("exit");
+            return phone.Crashed ? 1 : 0;
+        }
+    }
+}

@@ -14,6 +14,7 @@ using System.Xml.Linq;
 using Coding4Fun.Phone.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Net.NetworkInformation;
+using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
 
 namespace Phone
@@ -161,11 +162,39 @@ namespace Phone
                 lines.Add($"App bar: {button.Text} ({button.IconUri?.OriginalString}){(button.IsEnabled ? "" : " disabled")}");
             }
             lines.Add("Menu: " + string.Join(", ", Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>().Select(m => m.Text)));
-            foreach (var tile in ShellTile.ActiveTiles)
-            {
-                lines.Add($"Tile: {tile.NavigationUri.OriginalString} \"{tile.Title}\" back: \"{tile.BackContent}\"");
-            }
+            lines.AddRange(Tiles());
             return string.Join(Environment.NewLine, lines) + Environment.NewLine;
+        }
+
+        private static IEnumerable<string> Tiles() =>
+            ShellTile.ActiveTiles.Select(tile => $"Tile: {tile.NavigationUri.OriginalString} \"{tile.Title}\" back: \"{tile.BackContent}\"");
+
+        /// <summary>
+        /// A background run, as the phone does it for a registered periodic task: creates the
+        /// manifest's agent and invokes it with the task, then waits for NotifyComplete, 25 s at most.
+        /// False when the agent did not complete.
+        /// </summary>
+        public bool RunAgent()
+        {
+            var task = ScheduledActionService.All().FirstOrDefault();
+            if (task == null)
+            {
+                _output.WriteLine("No periodic task is registered.");
+                return true;
+            }
+            var agentElement = XDocument.Load("WMAppManifest.xml").Descendants("BackgroundServiceAgent").Single();
+            ScheduledTaskAgent agent = null;
+            Ui.Invoke(() =>
+            {
+                new Application();
+                agent = (ScheduledTaskAgent)Activator.CreateInstance(Assembly.Load((string)agentElement.Attribute("Source")).GetType((string)agentElement.Attribute("Type"), true));
+                agent.Invoke(task);
+            });
+            var completed = agent != null && agent.Completed.Wait(TimeSpan.FromSeconds(25));
+            _output.WriteLine(completed ? $"The agent for {task.Name} completed." : $"The agent for {task.Name} did not call NotifyComplete within 25 seconds.");
+            ScheduledActionService.SetLastExitReason(task.Name, completed ? AgentExitReason.Completed : AgentExitReason.ExecutionTimeExceeded);
+            foreach (var tile in Tiles()) _output.WriteLine(tile);
+            return completed;
         }
 
         /// <summary>Writes what an element shows as lines of text, making templates' content for their data.</summary>

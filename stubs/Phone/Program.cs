@@ -9,6 +9,7 @@ namespace Phone
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             var phone = new Phone(Console.Out);
+            if (args.Length > 0 && args[0] == "--agent") return phone.RunAgent() ? 0 : 1;
             phone.Start(args.Length > 0 ? args[0] : null);
             string line;
             while (!phone.Ended && (line = Console.ReadLine()) != null)

@@ -35,17 +35,16 @@ public class LocalyticsSession
         lock (_pending) _pending.Add(text);
     }
 
+    /// <summary>One upload at a time, so that each returns once what was tagged before it is sent.</summary>
     public void upload()
     {
-        string[] events;
         lock (_pending)
         {
-            events = _pending.ToArray();
+            foreach (var e in _pending)
+            {
+                Console.WriteLine("[analytics upload to {0}] {1}", _appKey, e);
+            }
             _pending.Clear();
-        }
-        foreach (var e in events)
-        {
-            Console.WriteLine("[analytics upload to {0}] {1}", _appKey, e);
         }
     }
 }

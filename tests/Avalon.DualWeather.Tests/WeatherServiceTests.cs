@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Windows;
 using Avalon.Common.Analytics;
 using Avalon.Common.Utilities;
 using Avalon.DualWeather.Infrastructure;
@@ -33,6 +34,9 @@ namespace Avalon.DualWeather.Tests
             _service = new WeatherService(_aggregator, new RestClient());
         }
 
+        // The app asks on the UI thread, where the responses are handled too.
+        private void Ask(string place, Action<WeatherReadyEvent> callback) => Deployment.Current.Dispatcher.BeginInvoke(() => _service.GetWeather(place, callback));
+
         private T Next<T>()
         {
             Assert.True(_published.TryTake(out var item, 10000), "nothing was published");
@@ -45,7 +49,7 @@ namespace Avalon.DualWeather.Tests
             var answers = new BlockingCollection<WeatherReadyEvent>();
             using (new Feed())
             {
-                _service.GetWeather("london", answers.Add);
+                Ask("london", answers.Add);
                 Assert.True(answers.TryTake(out var ready, 10000));
                 Assert.Equal("London, United Kingdom", ready.Location.DisplayName);
                 Assert.Equal("london", ready.Location.Name);
@@ -67,9 +71,9 @@ namespace Avalon.DualWeather.Tests
         {
             using (new Feed())
             {
-                _service.GetWeather("atlantis", e => { });
+                Ask("atlantis", e => { });
                 Assert.Equal("atlantis", Next<LocationNotFoundEvent>().SearchTerm);
-                _service.GetWeather("atlantis", e => { });
+                Ask("atlantis", e => { });
                 Assert.Equal("atlantis is not recognized as a city or valid zip code. Sorry.", Next<LocationNotFoundEvent>().ErrorMessage);
             }
         }
@@ -80,9 +84,9 @@ namespace Avalon.DualWeather.Tests
             NetworkInterface.NetworkInterfaceType = NetworkInterfaceType.None;
             try
             {
-                _service.GetWeather("paris", e => { });
+                Ask("paris", e => { });
                 Assert.Equal("paris", Next<NetworkNotFoundEvent>().SearchTerm);
-                _service.GetWeather("paris", e => { });
+                Ask("paris", e => { });
                 Assert.Equal("paris", Next<NetworkNotFoundEvent>().SearchTerm);
             }
             finally
@@ -95,7 +99,7 @@ namespace Avalon.DualWeather.Tests
         public void FeedThatRefusesConnectionsIsReportedAndTracked()
         {
             Constants.WeatherServiceUrl = $"http://127.0.0.1:{Feed.FreePort()}/feed/weather.ashx";
-            _service.GetWeather("cairo", e => { });
+            Ask("cairo", e => { });
             var bad = Next<SomethingBadHappenedEvent>();
             Assert.False(string.IsNullOrEmpty(bad.ErrorMessage));
 

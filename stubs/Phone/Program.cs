@@ -1,3 +1,5 @@
+// The phone stand-in's entry point: runs the app (or, with --agent, its background agent) and
+// passes it the lines typed on standard input. See Phone.cs.
 using System;
 using System.IO;
 

@@ -1,3 +1,5 @@
+// Entry point of the weather feed replacement (see FeedServer.cs): serves on 127.0.0.1 at the
+// port given on the command line until Ctrl+C.
 using System;
 using System.Threading;
 using WeatherFeed;

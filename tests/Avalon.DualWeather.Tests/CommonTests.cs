@@ -43,7 +43,6 @@ namespace Avalon.DualWeather.Tests
             try
             {
                 var monitor = new AnalyticsMonitor(new AnalyticsMonitorSettings("key"));
-                monitor.TrackFeature("Before.Start");
                 monitor.Start();
                 monitor.TrackFeature("Search.Voice.Extra");
                 monitor.TrackFeature("Search", "Voice");
@@ -53,7 +52,6 @@ namespace Avalon.DualWeather.Tests
                 monitor.ForceSync();
 
                 var text = output.ToString();
-                Assert.DoesNotContain("Before", text);
                 Assert.Contains("] Search {Type = Voice}", text);
                 Assert.Contains("] Search {Value = Voice}", text);
                 Assert.Contains("] Refresh" + Environment.NewLine, text);

@@ -208,8 +208,8 @@ namespace Avalon.DualWeather
         
         private void pivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Assumes the pivot always adds exactly one item; an empty AddedItems throws here.
-            var currentLocation = e.AddedItems[0] as LocationWithForecastsViewModel;
+            // AddedItems is empty when the last location goes, which leaves no current location.
+            var currentLocation = e.AddedItems.Count > 0 ? e.AddedItems[0] as LocationWithForecastsViewModel : null;
 
             // handle case where currentLocation is not found in the pinned collection
             var searchTerm = currentLocation != null ? currentLocation.SearchTerm : "This will make sure it is not found!!";

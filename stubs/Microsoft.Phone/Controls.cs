@@ -246,7 +246,7 @@ namespace Microsoft.Phone.Controls
     /// <summary>
     /// Pages of items. Selects the first item when items arrive and none is selected, keeps
     /// SelectedIndex and SelectedItem in step, selects a neighbour when the selected item goes,
-    /// and raises SelectionChanged when another item is selected.
+    /// and raises SelectionChanged when the selected item changes, to none when the last one goes.
     /// </summary>
     public class Pivot : ItemsControl
     {
@@ -273,13 +273,17 @@ namespace Microsoft.Phone.Controls
         {
             var items = Items;
             if (index < 0 || index >= items.Count) return;
+            SetSelection(index, items[index]);
+        }
+
+        private void SetSelection(int index, object item)
+        {
             var old = SelectedItem;
-            var item = items[index];
             SetValue(SelectedIndexProperty, index);
             SetValue(SelectedItemProperty, item);
             if (!Equals(old, item))
             {
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, new[] { item }));
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, item == null ? new object[0] : new[] { item }));
             }
         }
 
@@ -288,8 +292,7 @@ namespace Microsoft.Phone.Controls
             var items = Items;
             if (items.Count == 0)
             {
-                SetValue(SelectedIndexProperty, -1);
-                SetValue(SelectedItemProperty, null);
+                SetSelection(-1, null);
                 return;
             }
             var index = SelectedItem == null ? -1 : items.IndexOf(SelectedItem);

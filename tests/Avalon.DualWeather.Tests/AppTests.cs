@@ -114,7 +114,9 @@ namespace Avalon.DualWeather.Tests
             Start();
             Type("cancel");
             Assert.Contains("[Warning] atlantis is not recognized as a city or valid zip code. Sorry.", Type("ok atlantis"));
-            Assert.DoesNotContain("atlantis", Type("ok"));
+            var screen = Type("ok");
+            Assert.DoesNotContain("atlantis", screen);
+            Assert.Contains("App bar: remove (/icons/appbar.delete.rest.png) disabled", screen);
             Type("add");
             Assert.Contains("[Warning]", Type("ok atlantis"));
         }

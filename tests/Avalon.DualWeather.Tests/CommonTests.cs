@@ -37,32 +37,21 @@ namespace Avalon.DualWeather.Tests
         [Fact]
         public void AnalyticsMonitorTagsFeaturesAndExceptionsByItsRules()
         {
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try
+            var text = Analytics.Uploaded(monitor =>
             {
-                var monitor = new AnalyticsMonitor(new AnalyticsMonitorSettings("key"));
-                monitor.Start();
                 monitor.TrackFeature("Search.Voice.Extra");
                 monitor.TrackFeature("Search", "Voice");
                 monitor.TrackFeature("Refresh");
                 monitor.TrackException(new Exception("outer", new Exception("inner", new Exception("deepest", new Exception("dropped")))), "Saving");
                 monitor.TrackException(new Exception("plain"));
-                monitor.ForceSync();
+            });
 
-                var text = output.ToString();
-                Assert.Contains("] Search {Type = Voice}", text);
-                Assert.Contains("] Search {Value = Voice}", text);
-                Assert.Contains("] Refresh" + Environment.NewLine, text);
-                Assert.Contains("] Crash {Description = Saving, Message = outer, InterException Message = inner, InterInterException Message = deepest}", text);
-                Assert.Contains("] Crash {Message = plain}", text);
-                Assert.DoesNotContain("dropped", text);
-            }
-            finally
-            {
-                Console.SetOut(previous);
-            }
+            Assert.Contains("] Search {Type = Voice}", text);
+            Assert.Contains("] Search {Value = Voice}", text);
+            Assert.Contains("] Refresh" + Environment.NewLine, text);
+            Assert.Contains("] Crash {Description = Saving, Message = outer, InterException Message = inner, InterInterException Message = deepest}", text);
+            Assert.Contains("] Crash {Message = plain}", text);
+            Assert.DoesNotContain("dropped", text);
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.IO.IsolatedStorage;
+using Avalon.Common.Analytics;
 using Avalon.Common.Utilities;
 using Xunit;
 
@@ -16,6 +19,29 @@ namespace Avalon.DualWeather.Tests
                 foreach (var file in store.GetFileNames()) store.DeleteFile(file);
             }
             Cache.Clear();
+        }
+    }
+
+    /// <summary>What a started AnalyticsMonitor uploads (the analytics stand-in prints it) after the given tracking.</summary>
+    public static class Analytics
+    {
+        public static string Uploaded(Action<AnalyticsMonitor> track)
+        {
+            var output = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                var monitor = new AnalyticsMonitor(new AnalyticsMonitorSettings("key"));
+                monitor.Start();
+                track(monitor);
+                monitor.ForceSync();
+                return output.ToString();
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
         }
     }
 }

@@ -103,21 +103,7 @@ namespace Avalon.DualWeather.Tests
             var bad = Next<SomethingBadHappenedEvent>();
             Assert.False(string.IsNullOrEmpty(bad.ErrorMessage));
 
-            var output = new StringWriter();
-            var previous = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                var monitor = new AnalyticsMonitor(new AnalyticsMonitorSettings("key"));
-                monitor.Start();
-                monitor.TrackException(bad.Exception, bad.ErrorMessage);
-                monitor.ForceSync();
-                Assert.Contains("] Crash {Description = " + bad.ErrorMessage, output.ToString());
-            }
-            finally
-            {
-                Console.SetOut(previous);
-            }
+            Assert.Contains("] Crash {Description = " + bad.ErrorMessage, Analytics.Uploaded(monitor => monitor.TrackException(bad.Exception, bad.ErrorMessage)));
         }
     }
 }

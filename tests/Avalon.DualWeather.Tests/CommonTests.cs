@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
-using Avalon.Common.Analytics;
 using Avalon.Common.Utilities;
 using Microsoft.Practices.Prism.Events;
 using Xunit;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Windows;
-using Avalon.Common.Analytics;
 using Avalon.Common.Utilities;
 using Avalon.DualWeather.Infrastructure;
 using Avalon.DualWeather.Infrastructure.DTOs;

@@ -167,13 +167,18 @@ namespace Avalon.DualWeather.Tests
             Assert.Contains(@"pin (\icons\appbar.unpin.rest.png)", Type("swipe 1"));
             screen = Type("pin");
             Assert.DoesNotContain("Tile:", screen);
+            Type("swipe 0");
             Type("pin");
 
+            Type("add");
+            Assert.Contains("[Warning] Lon is not recognized", Type("ok Lon"));
+            Assert.Contains("Tile: /MainPage.xaml?Location=London ", Type("ok"));
+            Type("swipe 0");
             screen = Type("remove");
-            Assert.Contains("Pivot: *London, UK" + Environment.NewLine, screen);
-            Assert.DoesNotContain("Paris", screen);
+            Assert.Contains("Pivot: *Paris, France" + Environment.NewLine, screen);
+            Assert.DoesNotContain("London", screen);
             Type("exit");
-            Assert.DoesNotContain("Paris", Start());
+            Assert.DoesNotContain("London", Start());
         }
 
         [Fact]

@@ -182,8 +182,9 @@ namespace Avalon.DualWeather.ViewModels
             // method returns.
             DispatcherHelper.RunDelayedOnUIThread(() => _locationService.UnsaveLocation(searchTerm));
 
-            // Find applicable pinned tile
-            var thisTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains($"{Constants.LocationQueryString}={searchTerm}"));
+            // The place's pinned tile is the one whose URI ends with Location=<term>, since
+            // Utils.CreateSecondaryTile puts the location last.
+            var thisTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith($"{Constants.LocationQueryString}={searchTerm}"));
             if (thisTile != null)
             {
                 this.UnpinTile(thisTile);

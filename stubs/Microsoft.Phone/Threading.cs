@@ -64,10 +64,14 @@ namespace System.Windows.Threading
         }
     }
 
-    /// <summary>Raises Tick on the UI thread every Interval until stopped.</summary>
+    /// <summary>
+    /// Raises Tick on the UI thread every Interval until stopped. It counts on a thread of its own,
+    /// so a busy thread pool does not hold a tick back past the user's next input, and it waits
+    /// for each tick to be handled before counting the next.
+    /// </summary>
     public class DispatcherTimer
     {
-        private Timer _timer;
+        private volatile object _run;
 
         public TimeSpan Interval { get; set; }
 
@@ -76,16 +80,23 @@ namespace System.Windows.Threading
         public void Start()
         {
             Stop();
-            _timer = new Timer(_ => Deployment.Current.Dispatcher.BeginInvoke(() =>
+            var run = _run = new object();
+            new Thread(() =>
             {
-                if (_timer != null) Tick?.Invoke(this, EventArgs.Empty);
-            }), null, Interval, Interval);
+                while (_run == run)
+                {
+                    Thread.Sleep(Interval);
+                    Deployment.Current.Dispatcher.Invoke(() =>
+                    {
+                        if (_run == run) Tick?.Invoke(this, EventArgs.Empty);
+                    });
+                }
+            }) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
-            _timer?.Dispose();
-            _timer = null;
+            _run = null;
         }
     }
 }

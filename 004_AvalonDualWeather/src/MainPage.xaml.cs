@@ -128,8 +128,8 @@ namespace Avalon.DualWeather
         }
 
 	    /// <summary>
-	    /// The pin icon shows "unpin" when any live tile's URI contains the search term. This is a
-	    /// substring test, so a term contained in another pinned term also matches.
+	    /// The pin icon shows "unpin" when a live tile's URI ends with Location=<term>, the same test
+	    /// that MainViewModel.UpdatePin uses.
 	    /// </summary>
 	    private void SetAppBarIcons(string searchTerm, bool isEnabled)
         {
@@ -140,7 +140,7 @@ namespace Avalon.DualWeather
             _btnPinLocation.IconUri = new Uri(string.Format("\\icons\\appbar.{0}.rest.png",
                                                             ShellTile.ActiveTiles.Any(t =>
                                                                                       t.NavigationUri.OriginalString.
-                                                                                          Contains(searchTerm))
+                                                                                          EndsWith($"{Constants.LocationQueryString}={searchTerm}"))
                                                                 ? "unpin"
                                                                 : "pin"), UriKind.Relative);
         }
@@ -186,7 +186,7 @@ namespace Avalon.DualWeather
             var postData = new System.Collections.Generic.Dictionary<string, string>()
             {
                 { "Elapsed Time", App.CurrentApp.Stopwatch.Elapsed.ToString() },
-                { "Action", "Add" }
+                { "Action", "Remove" }
             };
             // Elapsed time is sent as TimeSpan text, for example "00:01:30.5000000".
             App.CurrentApp.Monitor.TrackEvent("Favorites Pressed", postData);

@@ -19,8 +19,8 @@ namespace Avalon.DualWeather.Model
     public class WeatherCache
     {
         /// <summary>
-        /// Null until first loaded. Each static entry point loads it before use, so callers never
-        /// see null unless the load throws before the list is assigned.
+        /// Null until first loaded. Each static entry point loads it before use, and a failed load
+        /// leaves an empty list, so callers never see null.
         /// </summary>
         internal static List<WeatherCache> AllCaches;
 
@@ -109,7 +109,8 @@ namespace Avalon.DualWeather.Model
 
         /// <summary>
         /// Replaces AllCaches with the contents of the cache file. On any exception it publishes an
-        /// error event, and the list keeps whatever was added before the failure.
+        /// error event, and the list keeps whatever was added before the failure (none if the file
+        /// could not be opened).
         /// </summary>
         private static void RefreshWeatherCachesFromIsolatedStorage()
         {
@@ -137,12 +138,12 @@ namespace Avalon.DualWeather.Model
                                 // ToString used when saving. The value is treated as UTC even
                                 // though the parse does not mark it as such.
                                 var timestamp = DateTime.Parse(weatherCacheElement.Element(CacheStrings.Timestamp).Value);
-                                // This stops at the first stale entry, so any entries after it in
-                                // the file are not loaded either, fresh or not.
+                                // A stale entry is skipped, and the entries after it are still
+                                // loaded.
                                 if ( timestamp.AddHours(1) < DateTime.UtcNow )
                                 {
                                     // This stuff is too old, and it's gross.
-                                    break;
+                                    continue;
                                 }
 
                                 IEnumerable<XElement> forecastElements = weatherCacheElement.Elements(CacheStrings.Forecast);
@@ -195,6 +196,7 @@ namespace Avalon.DualWeather.Model
             }
             catch ( Exception ex )
             {
+                AllCaches = AllCaches ?? new List<WeatherCache>();
                 EventAggregator.Publish(new SomethingBadHappenedEvent
                 {
                     ErrorMessage = "Isolated Storage Reading Error",

@@ -44,9 +44,10 @@ namespace Avalon.DualWeather.PeriodicAgent
             var alertsTiles = ShellTile.ActiveTiles.Where(t => t.NavigationUri.OriginalString.Contains(Constants.LocationQueryString))
                 .Select(tile => tile.NavigationUri.OriginalString.Substring(tile.NavigationUri.OriginalString.IndexOf("=") + 1)).ToList();
 
-            // With no matching tiles the method returns without calling Done().
+            // With no matching tiles there is nothing to refresh, so the agent completes at once.
             if (alertsTiles.Count == 0)
             {
+                Done();
                 return;
             }
 
@@ -72,10 +73,11 @@ namespace Avalon.DualWeather.PeriodicAgent
 
             var forecast = e.Forecasts.SingleOrDefault(f => f is CurrentWeatherDto) as CurrentWeatherDto;
 
-            // A response with no current-conditions entry is skipped and is not counted toward
-            // completion.
+            // A response with no current-conditions entry leaves the tile as it is, but still counts
+            // toward completion.
             if (forecast == null)
             {
+                if (++_updatedTiles == _totalTilesCount) Done();
                 return;
             }
 
@@ -93,9 +95,8 @@ namespace Avalon.DualWeather.PeriodicAgent
 
             _updatedTiles++;
 
-            // Done() is reached only once the counter equals the tile count. A callback that
-            // returns early, or a fetch that never calls back, leaves the agent without a
-            // completion signal.
+            // Done() is reached only once the counter equals the tile count. A fetch that never
+            // calls back leaves the agent without a completion signal.
             if (_updatedTiles == _totalTilesCount)
             {
                 Done();

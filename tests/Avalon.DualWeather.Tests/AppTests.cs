@@ -99,6 +99,8 @@ namespace Avalon.DualWeather.Tests
             Assert.Matches(@"High -?\d+°F -?\d+°C  Low -?\d+°F -?\d+°C", screen);
             Type("add");
             Assert.Contains("Pivot: London, UK | *Chicago, USA", Type("ok 60601"));
+            Type("add");
+            Assert.Contains("Pivot: *London, UK | Chicago, USA", Type("ok London"));
             Type("exit");
 
             _feed.Dispose();

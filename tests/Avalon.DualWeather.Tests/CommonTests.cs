@@ -1,6 +1,8 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using Avalon.Common.Analytics;
 using Avalon.Common.Utilities;
 using Microsoft.Practices.Prism.Events;
 using Xunit;
@@ -50,6 +52,12 @@ namespace Avalon.DualWeather.Tests
             Assert.Contains("] Crash {Description = Saving, Message = outer, InterException Message = inner, InterInterException Message = deepest}", text);
             Assert.Contains("] Crash {Message = plain}", text);
             Assert.DoesNotContain("dropped", text);
+
+            // A disposed monitor's upload timer must not tick again (10 s on) and find no session.
+            var disposed = new AnalyticsMonitor(new AnalyticsMonitorSettings("key"));
+            disposed.Start();
+            disposed.Dispose();
+            Thread.Sleep(10500);
         }
 
         [Fact]

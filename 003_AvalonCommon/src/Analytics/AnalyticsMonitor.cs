@@ -27,19 +27,20 @@ namespace Avalon.Common.Analytics
 
         public void Dispose()
         {
+            _timer?.Dispose();
             _appSession = null;
         }
 
         /// <summary>
         /// Skips the upload when no network is available, so a timer tick while offline does
-        /// nothing.
+        /// nothing, as does a tick already under way when Dispose ran.
         /// </summary>
         public void ForceSync()
         {
             if (!NetworkInterface.GetIsNetworkAvailable())
                 return;
 
-            _appSession.upload();
+            _appSession?.upload();
         }
 
         public void SendLog(string logMessage)
@@ -72,12 +73,15 @@ namespace Avalon.Common.Analytics
 
             // Due time 0 and period 10000 ms mean a second upload right after the ForceSync above,
             // then one every 10 seconds. Callbacks run on a thread-pool thread. Keeping the timer
-            // in a field keeps it from being collected.
+            // in a field keeps it from being collected, and lets a second Start, Stop and Dispose
+            // end it.
+            _timer?.Dispose();
             _timer = new Timer(e => ForceSync(), null, 0, 10000);
         }
 
         public void Stop()
         {
+            _timer?.Dispose();
             _appSession.close();
         }
 
@@ -179,11 +183,12 @@ namespace Avalon.Common.Analytics
         }
 
         /// <summary>
-        /// Uses the same dotted-name split as TrackFeature to pick the event and its Type.
+        /// Uses the same dotted-name split as TrackFeature to pick the event and its Type, and
+        /// sends the tracked value as "Value".
         /// </summary>
         public void TrackFeatureValue(string featureName, long trackedValue)
         {
-            var dictionary = new Dictionary<string, string> { };
+            var dictionary = new Dictionary<string, string> { { "Value", trackedValue.ToString() } };
 
             if (featureName.Contains("."))
             {
@@ -193,7 +198,7 @@ namespace Avalon.Common.Analytics
             }
             else
             {
-                _appSession.tagEvent(featureName, null);
+                _appSession.tagEvent(featureName, dictionary);
             }
         }
     }

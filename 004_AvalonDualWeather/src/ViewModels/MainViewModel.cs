@@ -137,6 +137,12 @@ namespace Avalon.DualWeather.ViewModels
             // Stopwatch.Elapsed is 0 when analytics is off, because the stopwatch was never
             // started.
             App.CurrentApp.Monitor.TrackEvent("Location Searched", new Dictionary<string, string>{{"Elapsed Time", App.CurrentApp.Stopwatch.Elapsed.ToString()}, {"Location Search Name", location.Name}, {"Location Display Name", location.DisplayName}});
+            // A place that is already saved is selected, not added a second time.
+            if (LocationsWithForecasts.Any(l => l.SearchTerm == location.Name))
+            {
+                SetPivot(location.Name);
+                return;
+            }
             LocationsWithForecasts.Add(App.CurrentApp.ViewModelLocator.CreateOrGetLocationWithForecastsViewModel(location.Name));
             // Must come after the Add, because SetPivot uses Single to look up the new entry.
             SetPivot(location.Name);
@@ -200,8 +206,9 @@ namespace Avalon.DualWeather.ViewModels
             if (CurrentLocation == null) 
                 return;
 
-            // Toggles the pin: creates the tile if none matches, otherwise deletes it.
-            var thisTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains($"{Constants.LocationQueryString}={CurrentLocation.SearchTerm}"));
+            // Toggles the pin: creates the tile if none matches, otherwise deletes it. As in
+            // UnsaveLocation, the place's tile is the one whose URI ends with Location=<term>.
+            var thisTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith($"{Constants.LocationQueryString}={CurrentLocation.SearchTerm}"));
             if (thisTile == null)
             {
                 this.PinTile();

@@ -87,12 +87,12 @@ namespace Avalon.DualWeather.Model.Services
             string sunset = string.Format("{0}:{1}", hourSunset, minuteSunrise);
 
             var currentWeather = new CurrentWeatherDto(
-                _adjectives[rnd.Next(_adjectives.Count - 1)],
+                _adjectives[rnd.Next(_adjectives.Count)],
                 farenheitNow.ToString(), FarenheitToCelcius(farenheitNow).ToString(),
                 farenheitMin.ToString(), FarenheitToCelcius(farenheitMin).ToString(),
                 farenheitMax.ToString(), FarenheitToCelcius(farenheitMax).ToString(),
                 humidity.ToString(),
-                string.Format("{0}Windy", (rnd.Next(1) == 0 ? "Not " : "")),
+                string.Format("{0}Windy", (rnd.Next(2) == 0 ? "Not " : "")),
                 sunrise, sunset);
 
             return currentWeather;
@@ -287,14 +287,14 @@ namespace Avalon.DualWeather.Model.Services
                     }
                     catch ( Exception ex )
                     {
-                        // After a parse failure, execution continues. Whatever forecasts were
-                        // parsed so far, possibly none, are cached and passed to the callback with
-                        // an empty display name.
+                        // A parse failure is reported like a transport failure: nothing is cached
+                        // and the pending callback stays registered.
                         _eventAggregator.Publish(new SomethingBadHappenedEvent
                         {
                             ErrorMessage = string.Format("Returned Content: {0}", asyncResult.Content),
                             Exception = ex
                         });
+                        return;
                     }
 
                     var currentWeatherLocation = new LocationDto

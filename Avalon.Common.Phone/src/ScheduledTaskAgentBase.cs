@@ -16,8 +16,7 @@ namespace Avalon.Common {
                 // Application.Current is reached on the dispatcher thread, queued rather than run
                 // inline.
                 System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() => {
-                    System.Windows.Application.Current.UnhandledException += new EventHandler<System.Windows.ApplicationUnhandledExceptionEventArgs>(ScheduledAgent_UnhandledException);
-                    return;
+                    System.Windows.Application.Current.UnhandledException += ScheduledAgent_UnhandledException;
                 });
             }
         }
@@ -35,11 +34,9 @@ namespace Avalon.Common {
 
 		protected void Done() {
 			if (this._expirationTime.HasValue) {
-				var _value = this._expirationTime.Value;
-				var date = DateTime.Now;
 				// Syncs only when expiry is under 5 seconds away (4 s left syncs, 6 s does not),
 				// and before NotifyComplete ends the run.
-				if (_value < date.AddSeconds(5.0)) {
+				if (this._expirationTime.Value < DateTime.Now.AddSeconds(5.0)) {
 					this.Monitor.ForceSync();
 				}
 			}

@@ -74,12 +74,9 @@ namespace Avalon.DualWeather
 
             using (IsolatedStorageFileStream stream = store.CreateFile(filename))
             {
-                int w = bitmap.PixelWidth;
-                int h = bitmap.PixelHeight;
-
                 // Saved as JPEG at quality 80 despite the method name; the 0 is the orientation
                 // argument.
-                bitmap.SaveJpeg(stream, w, h, 0, 80);
+                bitmap.SaveJpeg(stream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 80);
 
                 stream.Flush();
                 stream.Dispose();

@@ -87,8 +87,7 @@ namespace Avalon.Common.Utilities
 
         private static CompositePresentationEvent<T> GetEventBus<T>(IEventAggregator eventAggregator)
         {
-            var eventBus = eventAggregator.GetEvent<CompositePresentationEvent<T>>();
-            return eventBus;
+            return eventAggregator.GetEvent<CompositePresentationEvent<T>>();
         }
     }
 }

@@ -54,8 +54,7 @@ namespace Avalon.Common.Utilities
         /// </summary>
         public static string GetAppAttribute(string attributeName)
         {
-            XDocument xmlDoc;
-            xmlDoc = XDocument.Load("WMAppManifest.xml");
+            var xmlDoc = XDocument.Load("WMAppManifest.xml");
             using (XmlReader reader = xmlDoc.CreateReader())
             {
                 reader.ReadToDescendant("App");

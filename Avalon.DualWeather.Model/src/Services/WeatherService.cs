@@ -44,8 +44,6 @@ namespace Avalon.DualWeather.Model.Services
             _worker = new BackgroundWorker();
             _worker.DoWork += (sender, args) => 
             {
-                CreateNewCurrentWeatherDto();
-
                 var forecasts = new List<IWeatherDto>
                 {
                     CreateNewCurrentWeatherDto(),

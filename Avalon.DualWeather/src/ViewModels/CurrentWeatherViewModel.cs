@@ -25,16 +25,12 @@ namespace Avalon.DualWeather.ViewModels
             // whole forecast update fails.
             DateTime observationDateTime = DateTime.Parse(observationTime);
             DateTime localObservationDateTime = DateTime.Parse(localObservationTime);
-            DateTime currentLocalTime = DateTime.Now;
             DateTime currentUtcTime = DateTime.UtcNow;
-            TimeSpan offsetTelt = currentLocalTime - currentUtcTime; // devices location offset from utc time
             // The gap between the two observation stamps gives the location's UTC offset. For
             // example, an observation at 14:00 with a local stamp of 09:00 gives -5h, so LocalTime
             // equals UtcNow minus 5 hours.
-            TimeSpan offsetDtl = localObservationDateTime.Subtract(observationDateTime); // diff between "observation_time" and "local_observation_time"
-            // offsetTelt is computed but not used here; LocalTime comes only from UTC plus the
-            // location offset.
-            LocalTime = currentUtcTime + offsetDtl;
+            TimeSpan locationUtcOffset = localObservationDateTime.Subtract(observationDateTime); // diff between "observation_time" and "local_observation_time"
+            LocalTime = currentUtcTime + locationUtcOffset;
         }
 
         public string Condition { get; private set; }

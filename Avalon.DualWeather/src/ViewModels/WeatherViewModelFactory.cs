@@ -13,14 +13,12 @@ namespace Avalon.DualWeather.ViewModels
             var currentDto = dto as CurrentWeatherDto;
             if (currentDto != null)
             {
-                var vm = currentDto;
-                return new CurrentWeatherViewModel(vm.Condition, vm.CurrentTempFarenheit, vm.CurrentTempCelsius, vm.LowFarenheit, vm.LowCelsius, vm.HighFarenheit, vm.HighCelsius, vm.Humidity, vm.WindCondition, vm.ObservationTime, vm.LocalObservationTime);
+                return new CurrentWeatherViewModel(currentDto.Condition, currentDto.CurrentTempFarenheit, currentDto.CurrentTempCelsius, currentDto.LowFarenheit, currentDto.LowCelsius, currentDto.HighFarenheit, currentDto.HighCelsius, currentDto.Humidity, currentDto.WindCondition, currentDto.ObservationTime, currentDto.LocalObservationTime);
             }
             var forecastDto = dto as ForecastDto;
             if (forecastDto != null)
             {
-                var vm = forecastDto;
-                return new ForecastViewModel(vm.Day, vm.LowFarenheit, vm.LowCelsius, vm.HighFarenheit, vm.HighCelsius, vm.Condition);
+                return new ForecastViewModel(forecastDto.Day, forecastDto.LowFarenheit, forecastDto.LowCelsius, forecastDto.HighFarenheit, forecastDto.HighCelsius, forecastDto.Condition);
             }
 
             // Unrecognised DTO types give null, and callers must expect it.

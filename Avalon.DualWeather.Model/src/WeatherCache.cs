@@ -125,13 +125,13 @@ namespace Avalon.DualWeather.Model
                     using ( StreamReader reader = new StreamReader(fileStream) )
                     {
                         // Read the entire file.
-                        var outerDoc = reader.ReadToEnd();
+                        var xml = reader.ReadToEnd();
                         // Assigned before parsing, so a parse failure still leaves an empty list
                         // rather than null.
                         AllCaches = new List<WeatherCache>();
-                        if ( !string.IsNullOrEmpty(outerDoc) )
+                        if ( !string.IsNullOrEmpty(xml) )
                         {
-                            IEnumerable<XElement> weatherCacheElements = XElement.Parse(outerDoc).Elements(CacheStrings.WeatherCache);
+                            IEnumerable<XElement> weatherCacheElements = XElement.Parse(xml).Elements(CacheStrings.WeatherCache);
                             foreach ( var weatherCacheElement in weatherCacheElements )
                             {
                                 // Parsed with the current culture, matching the culture-dependent

@@ -41,11 +41,11 @@ namespace Avalon.DualWeather.PeriodicAgent
             // Each entry is the text after the first '=' in the tile's navigation URI. It is used
             // as the location key for the weather request, so a URI with more parameters after it
             // would carry those into the key.
-            var alertsTiles = ShellTile.ActiveTiles.Where(t => t.NavigationUri.OriginalString.Contains(Constants.LocationQueryString))
+            var tileLocations = ShellTile.ActiveTiles.Where(t => t.NavigationUri.OriginalString.Contains(Constants.LocationQueryString))
                 .Select(tile => tile.NavigationUri.OriginalString.Substring(tile.NavigationUri.OriginalString.IndexOf("=") + 1)).ToList();
 
             // With no matching tiles there is nothing to refresh, so the agent completes at once.
-            if (alertsTiles.Count == 0)
+            if (tileLocations.Count == 0)
             {
                 Done();
                 return;
@@ -53,14 +53,14 @@ namespace Avalon.DualWeather.PeriodicAgent
 
             // The count is stored before any request starts, so every callback compares against
             // the full number of tiles.
-            _totalTilesCount = alertsTiles.Count;
+            _totalTilesCount = tileLocations.Count;
 
             var eventAggregator = new EventAggregator();
             var weatherService = new WeatherService(eventAggregator, new RestClient());
 
-            foreach (var alertsTile in alertsTiles)
+            foreach (var tileLocation in tileLocations)
             {
-                weatherService.GetWeather(alertsTile, UpdateTile);
+                weatherService.GetWeather(tileLocation, UpdateTile);
             }
         }
 

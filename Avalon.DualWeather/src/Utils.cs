@@ -65,7 +65,7 @@ namespace Avalon.DualWeather
             ScheduledActionService.Add(periodicTask);
         }
 
-        private void SaveTheImgPNG(WriteableBitmap bitmap, string filename)
+        private void SaveImageAsJpeg(WriteableBitmap bitmap, string filename)
         {
             IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
 
@@ -74,8 +74,7 @@ namespace Avalon.DualWeather
 
             using (IsolatedStorageFileStream stream = store.CreateFile(filename))
             {
-                // Saved as JPEG at quality 80 despite the method name; the 0 is the orientation
-                // argument.
+                // Saved as JPEG at quality 80; the 0 is the orientation argument.
                 bitmap.SaveJpeg(stream, bitmap.PixelWidth, bitmap.PixelHeight, 0, 80);
 
                 stream.Flush();

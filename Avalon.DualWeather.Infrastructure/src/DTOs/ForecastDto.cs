@@ -6,12 +6,12 @@ namespace Avalon.DualWeather.Infrastructure.DTOs
         /// The parameters run low before high, each in Fahrenheit then Celsius, with the condition
         /// last.
         /// </summary>
-        public ForecastDto(string day, string lowF, string lowC, string high, string highC, string condition)
+        public ForecastDto(string day, string lowF, string lowC, string highF, string highC, string condition)
         {
             Day = day;
             LowFarenheit = lowF;
             LowCelsius = lowC;
-            HighFarenheit = high;
+            HighFarenheit = highF;
             HighCelsius = highC;
             Condition = condition;
         }

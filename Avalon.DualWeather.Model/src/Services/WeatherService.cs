@@ -117,7 +117,7 @@ namespace Avalon.DualWeather.Model.Services
         private readonly Dictionary<RestRequestAsyncHandle, string> _asyncHandles;
         private readonly IEventAggregator _eventAggregator;
         private readonly IRestClient _restClient;
-        private readonly Dictionary<string, Action<WeatherReadyEvent>> _successCallback = new Dictionary<string, Action<WeatherReadyEvent>>();
+        private readonly Dictionary<string, Action<WeatherReadyEvent>> _successCallbacks = new Dictionary<string, Action<WeatherReadyEvent>>();
 
         public WeatherService(IEventAggregator eventAggregator, IRestClient restClient)
         {
@@ -153,7 +153,7 @@ namespace Avalon.DualWeather.Model.Services
 
             // The latest callback for a location replaces any earlier one, so the same term can be
             // asked again after an unknown place or a missing network.
-            _successCallback[location] = successCallback;
+            _successCallbacks[location] = successCallback;
 
             // With no network the callback stays registered and a NetworkNotFoundEvent is
             // published instead.
@@ -184,9 +184,9 @@ namespace Avalon.DualWeather.Model.Services
             }
         }
 
-        private void HandleForecastResponse(IRestResponse asyncResult, RestRequestAsyncHandle restRequestAsyncHandle)
+        private void HandleForecastResponse(IRestResponse response, RestRequestAsyncHandle restRequestAsyncHandle)
         {
-            switch (asyncResult.ResponseStatus)
+            switch (response.ResponseStatus)
             {
                 // Transport failures publish an error and return. The pending callback stays
                 // registered.
@@ -195,7 +195,7 @@ namespace Avalon.DualWeather.Model.Services
                 case ResponseStatus.TimedOut:
                     _eventAggregator.Publish(new SomethingBadHappenedEvent
                     {
-                        ErrorMessage = asyncResult.ErrorMessage
+                        ErrorMessage = response.ErrorMessage
                     });
                     return;
                 default:
@@ -211,7 +211,7 @@ namespace Avalon.DualWeather.Model.Services
                     {
                         _eventAggregator.Publish(new SomethingBadHappenedEvent
                         {
-                            ErrorMessage = string.Format("No async handler. Returned Content: {0}", asyncResult.Content)
+                            ErrorMessage = string.Format("No async handler. Returned Content: {0}", response.Content)
                         });
                         return;
                     }
@@ -220,7 +220,7 @@ namespace Avalon.DualWeather.Model.Services
                     string locationDisplayNameFromService = string.Empty;
                     try
                     {
-                        var xml = System.Xml.Linq.XElement.Parse(asyncResult.Content);
+                        var xml = System.Xml.Linq.XElement.Parse(response.Content);
                         // The feed signals an unknown place with an error element. It is reported
                         // as LocationNotFoundEvent, and nothing is cached.
                         if ( xml.Element("error") != null )
@@ -289,7 +289,7 @@ namespace Avalon.DualWeather.Model.Services
                         // and the pending callback stays registered.
                         _eventAggregator.Publish(new SomethingBadHappenedEvent
                         {
-                            ErrorMessage = string.Format("Returned Content: {0}", asyncResult.Content),
+                            ErrorMessage = string.Format("Returned Content: {0}", response.Content),
                             Exception = ex
                         });
                         return;
@@ -305,7 +305,7 @@ namespace Avalon.DualWeather.Model.Services
                     // lookups by that same string hit the cache.
                     WeatherCache.Add(forecasts, currentWeatherLocation);
 
-                    _successCallback[location].Invoke(new WeatherReadyEvent
+                    _successCallbacks[location].Invoke(new WeatherReadyEvent
                     {
                         Forecasts = forecasts,
                         Location = currentWeatherLocation

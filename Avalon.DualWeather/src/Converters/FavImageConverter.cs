@@ -12,12 +12,12 @@ namespace Avalon.DualWeather.Converters
             // A null or false value gives the "addto" icon. Only true gives "removefrom". A value
             // that is not a bool makes the cast throw.
             var inFavourites = (bool?) value;
-            var isFavourtite = "addto";
+            var iconAction = "addto";
             if (inFavourites != null && inFavourites.Value)
             {
-                isFavourtite = "removefrom";
+                iconAction = "removefrom";
             }
-            var uriPath = $"\\appbar.favs.{isFavourtite}.rest.png";
+            var uriPath = $"\\appbar.favs.{iconAction}.rest.png";
             return new BitmapImage(new Uri(uriPath, UriKind.Relative));
         }
 

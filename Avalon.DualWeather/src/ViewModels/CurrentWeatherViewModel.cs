@@ -7,7 +7,7 @@ namespace Avalon.DualWeather.ViewModels
     public class CurrentWeatherViewModel : ViewModelBase, IWeatherViewModel
     {
         public CurrentWeatherViewModel(string condition, string tempF, string tempC,
-                                       string lowF, string lowC, string high, string highC,
+                                       string lowF, string lowC, string highF, string highC,
                                        string humidity, string windCondition,
                                        string observationTime, string localObservationTime)
         {
@@ -16,7 +16,7 @@ namespace Avalon.DualWeather.ViewModels
             this.CurrentTempCelsius = tempC;
             this.LowFarenheit = lowF;
             this.LowCelsius = lowC;
-            this.HighFarenheit = high;
+            this.HighFarenheit = highF;
             this.HighCelsius = highC;
             this.Humidity = String.Format("Humidity: {0}%", humidity);
             this.WindCondition = windCondition;

@@ -8,12 +8,12 @@ namespace Avalon.DualWeather.ViewModels
     /// </summary>
     public class ForecastViewModel : ViewModelBase, IWeatherViewModel
     {
-        public ForecastViewModel(string day, string lowF, string lowC, string high, string highC, string condition)
+        public ForecastViewModel(string day, string lowF, string lowC, string highF, string highC, string condition)
         {
             Day = day;
             LowFarenheit = lowF;
             LowCelsius = lowC;
-            HighFarenheit = high;
+            HighFarenheit = highF;
             HighCelsius = highC;
             Condition = condition;
         }

@@ -250,11 +250,11 @@ namespace Avalon.DualWeather.ViewModels
             });
         }
 
-        private void UnpinTile(ShellTile tileToFind)
+        private void UnpinTile(ShellTile tile)
         {
             // The tile count below is taken after deletion, and the log uses CurrentLocation's
             // name, which may not be the tile's own place.
-            tileToFind.Delete();
+            tile.Delete();
             App.CurrentApp.Monitor.TrackEvent($"{Constants.AnalyticsSecondaryTileKey} Removed", new Dictionary<string, string>
             {
                 { Constants.AnalyticsLocationKey, CurrentLocation.DisplayName },

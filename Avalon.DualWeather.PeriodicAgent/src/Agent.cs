@@ -75,23 +75,20 @@ namespace Avalon.DualWeather.PeriodicAgent
 
             // A response with no current-conditions entry leaves the tile as it is, but still counts
             // toward completion.
-            if (forecast == null)
+            if (forecast != null)
             {
-                if (++_updatedTiles == _totalTilesCount) Done();
-                return;
+                string tileContent = String.Format(Constants.SecondaryTileTemplate, forecast.CurrentTempFarenheit, forecast.CurrentTempCelsius, forecast.Condition);
+
+                tile.Update(new StandardTileData
+                {
+                    Title = e.Location.DisplayName,
+                    BackgroundImage = new Uri("Background.png", UriKind.Relative),
+                    Count = 0,
+                    BackTitle = e.Location.DisplayName,
+                    BackBackgroundImage = null,
+                    BackContent = tileContent
+                });
             }
-
-            string tileContent = String.Format(Constants.SecondaryTileTemplate, forecast.CurrentTempFarenheit, forecast.CurrentTempCelsius, forecast.Condition);
-
-            tile.Update(new StandardTileData
-            {
-                Title = e.Location.DisplayName,
-                BackgroundImage = new Uri("Background.png", UriKind.Relative),
-                Count = 0,
-                BackTitle = e.Location.DisplayName,
-                BackBackgroundImage = null,
-                BackContent = tileContent
-            });
 
             _updatedTiles++;
 

@@ -128,8 +128,8 @@ namespace Avalon.DualWeather
         }
 
 	    /// <summary>
-	    /// The pin icon shows "unpin" when a live tile's URI ends with Location=<term>, the same test
-	    /// that MainViewModel.UpdatePin uses.
+	    /// The pin icon shows "unpin" when the place has a tile, found as MainViewModel.UpdatePin
+	    /// finds it.
 	    /// </summary>
 	    private void SetAppBarIcons(string searchTerm, bool isEnabled)
         {
@@ -138,9 +138,7 @@ namespace Avalon.DualWeather
             // set the appbar pin icon here since we want to compare this location with what is on the screen
             // and pivot change and page load are the two main ways to trigger this code
             _btnPinLocation.IconUri = new Uri(string.Format("\\icons\\appbar.{0}.rest.png",
-                                                            ShellTile.ActiveTiles.Any(t =>
-                                                                                      t.NavigationUri.OriginalString.
-                                                                                          EndsWith($"{Constants.LocationQueryString}={searchTerm}"))
+                                                            Utils.FindSecondaryTile(searchTerm) != null
                                                                 ? "unpin"
                                                                 : "pin"), UriKind.Relative);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Avalon.DualWeather.Infrastructure;
@@ -30,6 +31,15 @@ namespace Avalon.DualWeather
             ShellTile.Create(new Uri(String.Format("/MainPage.xaml?{0}={1}", Constants.LocationQueryString, locationForSearch), UriKind.Relative), data);
 
             RegisterPeriodicAgent();
+        }
+
+        /// <summary>
+        /// The place's pinned tile, or null: the one whose URI ends with Location=<term>, since
+        /// CreateSecondaryTile puts the location last.
+        /// </summary>
+        public static ShellTile FindSecondaryTile(string locationForSearch)
+        {
+            return ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().EndsWith($"{Constants.LocationQueryString}={locationForSearch}"));
         }
 
         /// <summary>

@@ -188,9 +188,7 @@ namespace Avalon.DualWeather.ViewModels
             // method returns.
             DispatcherHelper.RunDelayedOnUIThread(() => _locationService.UnsaveLocation(searchTerm));
 
-            // The place's pinned tile is the one whose URI ends with Location=<term>, since
-            // Utils.CreateSecondaryTile puts the location last.
-            var thisTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith($"{Constants.LocationQueryString}={searchTerm}"));
+            var thisTile = Utils.FindSecondaryTile(searchTerm);
             if (thisTile != null)
             {
                 this.UnpinTile(thisTile);
@@ -206,9 +204,8 @@ namespace Avalon.DualWeather.ViewModels
             if (CurrentLocation == null) 
                 return;
 
-            // Toggles the pin: creates the tile if none matches, otherwise deletes it. As in
-            // UnsaveLocation, the place's tile is the one whose URI ends with Location=<term>.
-            var thisTile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().EndsWith($"{Constants.LocationQueryString}={CurrentLocation.SearchTerm}"));
+            // Toggles the pin: creates the tile if none matches, otherwise deletes it.
+            var thisTile = Utils.FindSecondaryTile(CurrentLocation.SearchTerm);
             if (thisTile == null)
             {
                 this.PinTile();
